@@ -1,0 +1,9 @@
+namespace Evteria.DataTables
+{
+  interface IValidator
+  {
+    object Validate(object value);
+    object DefaultValue();
+    object CastedValue(object value);
+  }
+}
