@@ -116,7 +116,7 @@ namespace Evteria.DataTables
                 throw new DataTablesExceptions("Failed reading DataTables structure from PLC", DataTablesExceptions.DataTablesException.ReadTablesStructuresFailed);
             }
 
-            if (readOptions == DataTablesReadOptions.ReadAll)
+            if (readOptions == DataTablesReadOptions.StructureOnly)
             {
                 try
                 {

@@ -43,7 +43,7 @@ namespace Data_Tables_DLL_Example
                     m_plc = PLCFactory.GetPLC(serialChannel, 0x0);
                 }
 
-                m_dataTables = new Evteria.DataTables.DataTables(m_plc, DataTablesReadOptions.Structure);
+                m_dataTables = new Evteria.DataTables.DataTables(m_plc, DataTablesReadOptions.StructureOnly);
 
                 dataGridView1.DataSource = null;
                 updateTablesListAndGrid();
@@ -122,7 +122,7 @@ namespace Data_Tables_DLL_Example
 
 
                         case ".UDT":
-                            m_dataTables = new Evteria.DataTables.DataTables(openFileDialog.FileName, FileType.LBF);
+                            m_dataTables = new Evteria.DataTables.DataTables(openFileDialog.FileName, FileType.UDT);
                             break;
 
 
@@ -184,7 +184,7 @@ namespace Data_Tables_DLL_Example
                             break;
 
                         case ".UDT":
-                            m_dataTables.Save(saveFileDialog.FileName, FileType.LBF);
+                            m_dataTables.Save(saveFileDialog.FileName, FileType.UDT);
                             break;
 
                         case ".XML":
@@ -416,26 +416,26 @@ namespace Data_Tables_DLL_Example
             Evteria.DataTables.Columns.Column column = table.Columns[colIndex];
             switch (column.Type)
             {
-                case FieldType.BIT:
+                case FieldType.Boolean:
                     if (Convert.ToBoolean(field.Value) == true)
                         return "1";
                     else
                         return "0";
 
-                case FieldType.INT:
-                case FieldType.LONG:
-                case FieldType.REAL:
-                case FieldType.DWORD:
-                case FieldType.BCD:
+                case FieldType.Int16:
+                case FieldType.Int32:
+                case FieldType.Float:
+                case FieldType.UInt32:
+                case FieldType.UInt16:
                     return field.Value.ToString();
 
-                case FieldType.HEX:
+                case FieldType.Byte:
                     return field.Value.ToString();
 
-                case FieldType.ASCII:
+                case FieldType.String:
                     return field.Value.ToString();
 
-                case FieldType.TIMER:
+                case FieldType.Timer:
                     return FormatsConverter.TimerValueToString(Convert.ToUInt32(field.Value));
 
                 default:
