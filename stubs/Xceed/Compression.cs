@@ -4,7 +4,6 @@
 using System;
 using System.IO;
 using System.IO.Compression;
-using System.Linq;
 
 namespace Xceed.Compression.Formats
 {
@@ -22,37 +21,27 @@ namespace Xceed.Compression.Formats
             }
         }
 
-        // Accepts the one zero byte that writers append to make a block's length even.
+        // GZipStream reads past the one zero byte that writers append to make a block's length even
+        // (DataTables.UnCompressDataSafe retries without it where a reader does not).
         // Throws an IOException on data that it cannot read.
         public static byte[] Decompress(byte[] buffer)
         {
             try
             {
-                return gunzip(buffer);
+                using (GZipStream gzip = new GZipStream(new MemoryStream(buffer), CompressionMode.Decompress))
+                using (MemoryStream output = new MemoryStream())
+                {
+                    gzip.CopyTo(output);
+                    return output.ToArray();
+                }
+            }
+            catch (IOException)
+            {
+                throw;
             }
             catch (Exception ex)
             {
-                if (buffer.Length > 0 && buffer[buffer.Length - 1] == 0)
-                {
-                    try
-                    {
-                        return gunzip(buffer.Take(buffer.Length - 1).ToArray());
-                    }
-                    catch
-                    {
-                    }
-                }
-                throw ex as IOException ?? new IOException("The data is not compressed data: " + ex.Message, ex);
-            }
-        }
-
-        static byte[] gunzip(byte[] buffer)
-        {
-            using (GZipStream gzip = new GZipStream(new MemoryStream(buffer), CompressionMode.Decompress))
-            using (MemoryStream output = new MemoryStream())
-            {
-                gzip.CopyTo(output);
-                return output.ToArray();
+                throw new IOException("The data is not compressed data: " + ex.Message, ex);
             }
         }
     }
