@@ -34,12 +34,16 @@ namespace Evteria.DataTables.Tests
         }
 
         [Theory]
-        [InlineData(FileType.XML, ".xml")]
-        [InlineData(FileType.FDT, ".fdt")]
-        public void SavedTablesLoadBack(FileType fileType, string extension)
+        [InlineData(FileType.XML, ".xml", 0)]
+        [InlineData(FileType.FDT, ".fdt", 0)]
+        // a longer description of Speed ends the FDT's part-of-project values and design within 16 bytes below a 508-byte boundary
+        [InlineData(FileType.FDT, ".fdt", 104)]
+        public void SavedTablesLoadBack(FileType fileType, string extension, int squares)
         {
+            string xml = TestFiles.Temp(".xml");
+            File.WriteAllText(xml, File.ReadAllText(TestFiles.Xml).Replace("Name=\"Speed\" />", "Name=\"Speed" + string.Concat(Enumerable.Range(0, squares).Select(i => i * i)) + "\" />"));
             string path = TestFiles.Temp(extension);
-            TestFiles.LoadXml().Save(path, fileType);
+            new DataTables(xml, FileType.XML).Save(path, fileType);
 
             DataTables loaded = new DataTables(path, fileType);
 

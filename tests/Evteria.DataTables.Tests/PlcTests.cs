@@ -10,7 +10,7 @@ namespace Evteria.DataTables.Tests
     // The stand-in PLC of each test (a port of its own) holds an FDT saved from Data/Tables.xml.
     public class PlcTests
     {
-        static readonly string s_Fdt = saveFdt();
+        internal static readonly string s_Fdt = saveFdt();
 
         static string saveFdt()
         {
@@ -85,11 +85,17 @@ namespace Evteria.DataTables.Tests
 
             stale.Tables[0].Cells[2, 0].Fields[0].Value = 66;
             stale.Tables[0].Cells[2, 1].Fields[0].Value = false;
-            stale.Tables[0].Update();
+            stale.Tables[0].Cells[0, 3].Fields[0].Value = 9.5f;
+            stale.Tables[0].Update(1, 0, 2, 1);
 
             Assert.False(stale.Tables[0].Cells[2, 0].ValueChanged);
+            Assert.True(stale.Tables[0].Cells[0, 3].ValueChanged);
             Table read = new DataTables(Plc(SerialPortNames.COM3), DataTablesReadOptions.StructureAndValues).Tables[0];
-            Assert.Equal(new object[] { 55L, 66L, false }, new[] { read.Cells[0, 0], read.Cells[2, 0], read.Cells[2, 1] }.Select(c => c.Fields[0].Value).ToArray());
+            Assert.Equal(new object[] { 55L, 66L, false, 1.5f }, new[] { read.Cells[0, 0], read.Cells[2, 0], read.Cells[2, 1], read.Cells[0, 3] }.Select(c => c.Fields[0].Value).ToArray());
+
+            stale.Tables[0].Update();
+            read.Read();
+            Assert.Equal(new object[] { 55L, 9.5f }, new[] { read.Cells[0, 0], read.Cells[0, 3] }.Select(c => c.Fields[0].Value).ToArray());
         }
 
         [Fact]

@@ -1658,7 +1658,7 @@ namespace Evteria.DataTables
             try
             {
                 int retainDataOffset = 0;
-                int bypassBytes = 28 + compressedDesignBlock.Length + partOfProjectBlock.Length;
+                int bypassBytes = 16 + dataSize;
                
                 // Align Start of Default Values to 512. Step toward FDT/UDT Uniformity
                 if (bypassBytes % 508 != 0)

@@ -269,7 +269,8 @@ namespace Evteria.DataTables
                 {
                     throw new ArgumentOutOfRangeException("col2", "'col2' must be equal or larger than col1");
                 }
-                IEnumerable<Cell> cellsIEnumerable = System.Linq.Enumerable.Where(m_Cells, cell => cell.ValueChanged);
+                Func<Cell, bool> isChangedInRectangle = cell => cell.ValueChanged && cell.RowIndex >= row1 && cell.RowIndex <= row2 && cell.ColumnIndex >= col1 && cell.ColumnIndex <= col2;
+                IEnumerable<Cell> cellsIEnumerable = System.Linq.Enumerable.Where(m_Cells, isChangedInRectangle);
                 while (cellsIEnumerable.Count() > 0)
                 {
                     int firstChangedCellIndex = Cells.IndexOf(cellsIEnumerable.First());
@@ -344,7 +345,7 @@ namespace Evteria.DataTables
                         }
                     }
                     Write(cellRow, cellCol, r2, c2);
-                    cellsIEnumerable = System.Linq.Enumerable.Where(m_Cells, cell => cell.ValueChanged);
+                    cellsIEnumerable = System.Linq.Enumerable.Where(m_Cells, isChangedInRectangle);
                 }
             }
             finally

@@ -191,8 +191,8 @@ namespace Evteria.DataTables
             char charToSwap = segments[s - 1].Txt[segments[s - 1].Txt.Length - 1];
             if (prvIsCharShiftNumeric(charToSwap) && charToSwap != ' ')
             {
-              segments[s].Txt.Insert(0, charToSwap.ToString());
-              segments[s - 1].Txt.Remove(segments[s - 1].Txt.Length - 1);
+              convertedSegments[s].Txt = convertedSegments[s].Txt.Insert(0, charToSwap.ToString());
+              convertedSegments[s - 1].Txt = convertedSegments[s - 1].Txt.Remove(convertedSegments[s - 1].Txt.Length - 1);
             }
           }
         }
@@ -270,8 +270,8 @@ namespace Evteria.DataTables
       trimmedStr = pStr.Trim();
       char[] chars = trimmedStr.ToCharArray();
 
-      if (prvIsCharShiftNumeric(chars[0]) && prvIsNumeric(trimmedStr))
-        pStr = new string(' ', numOfSpaces) + chars[0].ToString() + trimmedStr;
+      if (prvIsCharShiftNumeric(chars[0]) && prvIsNumeric(trimmedStr.Substring(1)))
+        pStr = new string(' ', numOfSpaces) + trimmedStr.Substring(1) + chars[0].ToString();
 
       return pStr;
     }
