@@ -84,6 +84,7 @@ namespace Data_Tables_DLL_Example
                 ReadTable.Enabled = true;
                 WriteTable.Enabled = true;
                 UpdateTable.Enabled = true;
+                saveToUDTFileToolStripMenuItem.Enabled = true;
             }
             catch (Exception ex)
             {
@@ -162,6 +163,11 @@ namespace Data_Tables_DLL_Example
                 {
                     m_plc.Disconnect();
                     m_plc = null;
+                    ReadRange.Enabled = false;
+                    WriteRange.Enabled = false;
+                    ReadTable.Enabled = false;
+                    WriteTable.Enabled = false;
+                    UpdateTable.Enabled = false;
                 }
 
                 // Create SaveFileDialog
