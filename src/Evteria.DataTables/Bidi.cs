@@ -78,9 +78,9 @@ namespace Evteria.DataTables
         char[] arrangedChars = new char[chars.Length];
         for (idx = 0; idx < chars.Length; idx++)
         {
-          if (!prvIsHebChar(chars[(int)idx]) || idx == chars.Length - 1)
+          if (!prvIsHebChar(chars[idx]) || idx == chars.Length - 1)
           {
-            arrangedChars[(int)idx] = chars[(int)idx];
+            arrangedChars[idx] = chars[idx];
             continue;
           }
           else

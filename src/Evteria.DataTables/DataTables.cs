@@ -352,13 +352,11 @@ namespace Evteria.DataTables
         }
         internal static byte[] UnCompressData(byte[] src)
         {
-            byte[] retByteArray = XceedCompressedStreamEx.Decompress(src);
-            return retByteArray;
+            return XceedCompressedStreamEx.Decompress(src);
         }
         internal static byte[] CompressData(byte[] src)
         {
-            byte[] retByteArray = XceedCompressedStreamEx.Compress(src);
-            return retByteArray;
+            return XceedCompressedStreamEx.Compress(src);
         }
         internal static int CalcCrc(byte[] src)
         {
@@ -398,7 +396,7 @@ namespace Evteria.DataTables
             //Read the total size of the packet
             BinaryRequest binaryRequest = new BinaryRequest();
             binaryRequest.Address = 0;
-            binaryRequest.CommandCode = 5; /*READ BINARY/TEXT DATA FROM OPLC command*/
+            binaryRequest.CommandCode = BinaryRequest.BinaryCommands.UploadBlock; /*READ BINARY/TEXT DATA FROM OPLC command*/
             binaryRequest.ElementsCount = 16;
             binaryRequest.ChunkSizeAlignment = 2;
             ReadWriteRequest[] readWriteRequest = new ReadWriteRequest[] { binaryRequest };
@@ -452,9 +450,9 @@ namespace Evteria.DataTables
         private void createTablesColFromDesignBlock(byte[] designBlock)
         {
             byte[] uncompressedByteArray = UnCompressDataSafe(designBlock);
-            int tablesCount = (int)uncompressedByteArray[0];
-            int nameOffset = (int)BitConverter.ToUInt16(uncompressedByteArray, 1);
-            int namesSize = (int)BitConverter.ToUInt16(uncompressedByteArray, 3);
+            int tablesCount = uncompressedByteArray[0];
+            int nameOffset = BitConverter.ToUInt16(uncompressedByteArray, 1);
+            int namesSize = BitConverter.ToUInt16(uncompressedByteArray, 3);
             byte[] namesByteArray = new byte[namesSize];
             
             //Copy names array
@@ -640,7 +638,7 @@ namespace Evteria.DataTables
                 {
                     List<byte> columnsByteArray = new List<byte>();
                     columnsByteArray.AddRange(new byte[2]);
-                    columnsByteArray.AddRange(BitConverter.GetBytes((short)(int)col.Type));
+                    columnsByteArray.AddRange(BitConverter.GetBytes((short)col.Type));
                     columnsByteArray.AddRange(BitConverter.GetBytes((short)col.Size()));
                     columnsByteArray.AddRange(BitConverter.GetBytes((short)col.FieldsCount));
                     columnsByteArray.AddRange(BitConverter.GetBytes((short)col.Key));
@@ -667,9 +665,9 @@ namespace Evteria.DataTables
                     }
                     else
                     {
-                        columnsByteArray.AddRange(BitConverter.GetBytes((int)(1)));    //Format view
-                        columnsByteArray.AddRange(BitConverter.GetBytes((int)(0)));    //Min value
-                        columnsByteArray.AddRange(BitConverter.GetBytes((int)(0)));    //Max value
+                        columnsByteArray.AddRange(BitConverter.GetBytes(1));    //Format view
+                        columnsByteArray.AddRange(BitConverter.GetBytes(0));    //Min value
+                        columnsByteArray.AddRange(BitConverter.GetBytes(0));    //Max value
                     }
                     tablesNames += col.Name + '\0';
                     if (col.FieldsCount > 0)
@@ -690,8 +688,7 @@ namespace Evteria.DataTables
                 currentOffset += tableByteArray.Count();
             }
             
-            int crc32;
-            crc32 = CalcCrc(retByteArray.ToArray());
+            int crc32 = CalcCrc(retByteArray.ToArray());
             crc = crc32;
             
             retByteArray.RemoveRange(5, 4);
@@ -702,7 +699,7 @@ namespace Evteria.DataTables
             retByteArray[3] = (byte)(tablesNames.Length % 256);
             retByteArray[4] = (byte)(tablesNames.Length / 256);
 
-            retByteArray.Add((byte)1);
+            retByteArray.Add(1);
             tempByteArray = Encoding.Default.GetBytes(tablesNames);
             retByteArray.AddRange(tempByteArray);
             tempByteArray = CompressData(retByteArray.ToArray());
@@ -710,7 +707,7 @@ namespace Evteria.DataTables
             {
                 retByteArray.Clear();
                 retByteArray.AddRange(tempByteArray);
-                retByteArray.Add((byte)0);                           
+                retByteArray.Add(0);                           
                 return retByteArray.ToArray();
             }
             return tempByteArray;
@@ -725,7 +722,6 @@ namespace Evteria.DataTables
             int numOfRows = 0;
             string keyStr = "";
             string uniqueNumStr = "";
-            byte[] clearDesignBlock = new byte[0];
             byte[] udtHeader = new byte[0];
             string tableName = "";
             int loadedChunkGroups = 0;
@@ -792,7 +788,7 @@ namespace Evteria.DataTables
                     dataPos += 4;
                     int designSize = BitConverter.ToInt16(unChecksummizedChunk, dataPos);
                     dataPos = dataPos + 2;
-                    int designBlockStart = (short)dataPos;
+                    int designBlockStart = dataPos;
                     if (designSize > 0 && designSize < 512)
                     {
                         dataPos = dataPos + designSize;
@@ -857,18 +853,9 @@ namespace Evteria.DataTables
                             }
 
                         }
-                            clearDesignBlock = null;
                         byte[] compressedDesignBlock = new byte[designSize];
                         Array.Copy(unChecksummizedChunk, designBlockStart, compressedDesignBlock, 0, designSize);
-                        try
-                        {
-                            clearDesignBlock = UnCompressDataSafe(compressedDesignBlock);
-                            udtDesignBlock = clearDesignBlock;
-                        }
-                        catch
-                        {
-                            throw;
-                        }
+                        udtDesignBlock = UnCompressDataSafe(compressedDesignBlock);
 
                         // Create new table or add data to a previous one with same design
                         Table tbl = restoreTableFromUdtDesignBlock(udtDesignBlock, numOfRows);
@@ -1580,8 +1567,7 @@ namespace Evteria.DataTables
             tempByteArray = Encoding.Default.GetBytes(table.Name);
             Array.Copy(tempByteArray, 0, headerByteArray, currentIndex, tempByteArray.Length);
             currentIndex = currentIndex + tempByteArray.Length;
-            string fieldStr = "Created_by_SD_Tools";
-            tempByteArray = Encoding.Default.GetBytes(fieldStr);
+            tempByteArray = Encoding.Default.GetBytes("Created_by_SD_Tools");
             Array.Copy(tempByteArray, 0, headerByteArray, currentIndex, tempByteArray.Length);
 
             int headerCrc = calcChecksum(headerByteArray);
@@ -1706,10 +1692,10 @@ namespace Evteria.DataTables
                 throw new DataTablesExceptions("FDT file cannot be created from a UDT file", DataTablesExceptions.DataTablesException.OperantionNotValid);
             
             List<byte> retByteArray = new List<byte>();
-            retByteArray.Add((byte)68);
-            retByteArray.Add((byte)66);
-            retByteArray.Add((byte)100 );
-            retByteArray.Add((byte)255);
+            retByteArray.Add(68);
+            retByteArray.Add(66);
+            retByteArray.Add(100);
+            retByteArray.Add(255);
             byte[] tableByteArray;
             int designCrc;
             if (m_DesignBlock.Length > 0)
@@ -1836,17 +1822,17 @@ namespace Evteria.DataTables
                             }
                             fieldSize /= 8;
                         }
-                        columnsByteArray.AddRange(BitConverter.GetBytes((short)(int)fldType));
+                        columnsByteArray.AddRange(BitConverter.GetBytes((short)fldType));
                         columnsByteArray.AddRange(BitConverter.GetBytes((short)fieldSize));
                         columnsByteArray.AddRange(BitConverter.GetBytes((short)fieldsCount));
-                        columnsByteArray.AddRange(BitConverter.GetBytes((short)Convert.ToInt16(column.Attributes["Key"].Value)));      
+                        columnsByteArray.AddRange(BitConverter.GetBytes(Convert.ToInt16(column.Attributes["Key"].Value)));      
                         columnsByteArray.AddRange(BitConverter.GetBytes(strLength));
                         bool readOnly = Convert.ToBoolean(column.Attributes["ReadOnly"].Value);
                         bool partOfProject = Convert.ToBoolean(column.Attributes["PartOfProject"].Value);
                         columnsByteArray.Add((byte)((readOnly) ? 1 : 0));
                         columnsByteArray.Add((byte)((partOfProject) ? 1 : 0));
                         FormatView formatView = (FormatView)Enum.Parse(typeof(FormatView), column.Attributes["FormatView"].Value);
-                        columnsByteArray.AddRange(BitConverter.GetBytes((short)(int)(formatView)));
+                        columnsByteArray.AddRange(BitConverter.GetBytes((short)formatView));
                         columnsByteArray.AddRange(new byte[2]); // Stam
                         tempByteArray = new byte[8];
                         if (fldType != FieldType.UInt32)
@@ -1880,8 +1866,7 @@ namespace Evteria.DataTables
                     tableInfoOffset += 4;
                     currentOffset += tableByteArray.Count();
                 }
-                int crc32;
-                crc32 = CalcCrc(retByteArray.ToArray());
+                int crc32 = CalcCrc(retByteArray.ToArray());
                 retByteArray.RemoveRange(5, 4);
                 retByteArray.InsertRange(5, BitConverter.GetBytes(crc32));
 
@@ -1890,7 +1875,7 @@ namespace Evteria.DataTables
                 retByteArray[3] = (byte)(tablesNames.Length % 256);
                 retByteArray[4] = (byte)(tablesNames.Length / 256);
                 // Compress
-                retByteArray.Add((byte)1);
+                retByteArray.Add(1);
                 tempByteArray = Encoding.Default.GetBytes(tablesNames);
                 retByteArray.AddRange(tempByteArray);
                 tempByteArray = CompressData(retByteArray.ToArray());
@@ -1898,7 +1883,7 @@ namespace Evteria.DataTables
                 retByteArray.AddRange(tempByteArray);
                 if (tempByteArray.Length % 2 != 0)
                 {
-                    retByteArray.Add((byte)0);
+                    retByteArray.Add(0);
                 }
                 createTablesColFromDesignBlock(retByteArray.ToArray());
                 // Now fill values from xml
@@ -1959,9 +1944,9 @@ namespace Evteria.DataTables
                 XElement tablesRoot = new XElement("Tables");
                 rootElement.Add(tablesRoot);
                 byte[] uncompressedByteArray = UnCompressDataSafe(m_DesignBlock);
-                int tablesCount = (int)uncompressedByteArray[0];
-                int nameOffset = (int)BitConverter.ToUInt16(uncompressedByteArray, 1);
-                int namesSize = (int)BitConverter.ToUInt16(uncompressedByteArray, 3);
+                int tablesCount = uncompressedByteArray[0];
+                int nameOffset = BitConverter.ToUInt16(uncompressedByteArray, 1);
+                int namesSize = BitConverter.ToUInt16(uncompressedByteArray, 3);
                 byte[] namesByteArray = new byte[namesSize];
                
                 //Copy names array
@@ -2154,7 +2139,7 @@ namespace Evteria.DataTables
             List<byte> tablesNames = new List<byte>();
             strByteArr = Encoding.Default.GetBytes(table.Name);
             tablesNames.AddRange(strByteArr);
-            tablesNames.Add((byte)0);
+            tablesNames.Add(0);
 
             retByteArray = new byte[8];
             Array.Copy(BitConverter.GetBytes((short)table.Columns.Count()), 0, retByteArray, 2, 2);
@@ -2162,10 +2147,10 @@ namespace Evteria.DataTables
             //Build Columns Info
             foreach (Evteria.DataTables.Columns.Column column in table.Columns)
             {
-                Array.Copy(BitConverter.GetBytes((short)(int)(column.Type)), 0, columnByteArray, columnsArrayOffset + 2, 2);
+                Array.Copy(BitConverter.GetBytes((short)column.Type), 0, columnByteArray, columnsArrayOffset + 2, 2);
                 Array.Copy(BitConverter.GetBytes((short)column.Size()), 0, columnByteArray, columnsArrayOffset + 4, 2);
                 Array.Copy(BitConverter.GetBytes((short)column.FieldsCount), 0, columnByteArray, columnsArrayOffset + 6, 2);
-                Array.Copy(BitConverter.GetBytes((short)crc), 0, columnByteArray, columnsArrayOffset + 8, 2);
+                Array.Copy(BitConverter.GetBytes(crc), 0, columnByteArray, columnsArrayOffset + 8, 2);
                 if (column is Evteria.DataTables.Columns.ColumnString)
                 {
                     Evteria.DataTables.Columns.ColumnString strCol = column as Evteria.DataTables.Columns.ColumnString;
@@ -2186,20 +2171,20 @@ namespace Evteria.DataTables
                 }
                 else
                 {
-                    Array.Copy(BitConverter.GetBytes((int)(0)), 0, columnByteArray, columnsArrayOffset + 14, 4);    //Format view
-                    Array.Copy(BitConverter.GetBytes((int)(0)), 0, columnByteArray, columnsArrayOffset + 18, 4);    //Min value
-                    Array.Copy(BitConverter.GetBytes((int)(0)), 0, columnByteArray, columnsArrayOffset + 22, 4);    //Max value
+                    Array.Copy(BitConverter.GetBytes(0), 0, columnByteArray, columnsArrayOffset + 14, 4);    //Format view
+                    Array.Copy(BitConverter.GetBytes(0), 0, columnByteArray, columnsArrayOffset + 18, 4);    //Min value
+                    Array.Copy(BitConverter.GetBytes(0), 0, columnByteArray, columnsArrayOffset + 22, 4);    //Max value
                 }
                 crc++;
                 columnsArrayOffset = columnsArrayOffset + 26;
                 strByteArr = Encoding.Default.GetBytes(column.Name);
                 tablesNames.AddRange(strByteArr);
-                tablesNames.Add((byte)0);
+                tablesNames.Add(0);
                 for (int i = 0; i < column.FieldsCount; i++)
                 {
                     strByteArr = Encoding.Default.GetBytes(column.GetFieldDescription(i));
                     tablesNames.AddRange(strByteArr);
-                    tablesNames.Add((byte)0);
+                    tablesNames.Add(0);
                 }
             }
             tablesNames.RemoveAt(tablesNames.Count - 1);
@@ -2222,8 +2207,8 @@ namespace Evteria.DataTables
             int actualTableIndex = Tables.IndexOfKey(table.Name);
             
             byte[] uncompressedByteArray = UnCompressDataSafe(compressedDesignBlock);
-            int nameOffset = (int)BitConverter.ToUInt16(uncompressedByteArray, 1);
-            int namesSize = (int)BitConverter.ToUInt16(uncompressedByteArray, 3);
+            int nameOffset = BitConverter.ToUInt16(uncompressedByteArray, 1);
+            int namesSize = BitConverter.ToUInt16(uncompressedByteArray, 3);
             byte[] namesByteArray = new byte[namesSize];
 
             //Copy names array
@@ -2260,7 +2245,7 @@ namespace Evteria.DataTables
                 {
                     strByteArr = Encoding.Default.GetBytes(table.Name);
                     tablesNames.AddRange(strByteArr);
-                    tablesNames.Add((byte)0);
+                    tablesNames.Add(0);
 
                     retByteArray = new byte[8];
                     Array.Copy(BitConverter.GetBytes((short)table.Columns.Count()), 0, retByteArray, 2, 2);
@@ -2288,7 +2273,7 @@ namespace Evteria.DataTables
                         columnsArrayOffset = columnsArrayOffset + 26;
                         strByteArr = Encoding.Default.GetBytes(columnName);
                         tablesNames.AddRange(strByteArr);
-                        tablesNames.Add((byte)0);
+                        tablesNames.Add(0);
                     }
 
                     if (fieldsCount > 0)
@@ -2301,7 +2286,7 @@ namespace Evteria.DataTables
                             {
                                 strByteArr = Encoding.Default.GetBytes(fieldDescription);
                                 tablesNames.AddRange(strByteArr);
-                                tablesNames.Add((byte)0);
+                                tablesNames.Add(0);
                             }
                         }
                     }

@@ -42,8 +42,7 @@ namespace Evteria.DataTables
                 IValidator validator = ParentCell.ParentCol;
                 if (validator != null)
                 {
-                    object result = validator.Validate(value);
-                    m_Value = result;
+                    m_Value = validator.Validate(value);
                     ParentCell.ValueChanged = true;
                 }
                 else

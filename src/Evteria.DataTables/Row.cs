@@ -23,9 +23,7 @@ namespace Evteria.DataTables
     {
       get
       {
-        var cell = m_ParentTable.Cells[m_RowIndex, 0, m_RowIndex, (m_ParentTable.Columns.Count() - 1)];
-
-        return cell[0];
+        return m_ParentTable.Cells[m_RowIndex, 0, m_RowIndex, (m_ParentTable.Columns.Count() - 1)][0];
       }
     }
   }

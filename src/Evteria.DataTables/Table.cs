@@ -200,8 +200,7 @@ namespace Evteria.DataTables
                 int startAddress = 0;
                 for (int i = 0, tableIndex = m_ParentDataTablesObject.GetTableIndex(this); i < tableIndex; i++)
                 {
-                    Table tmpTable = m_ParentDataTablesObject.Tables[i];
-                    startAddress += tmpTable.Size(false);
+                    startAddress += m_ParentDataTablesObject.Tables[i].Size(false);
                 }
                 int rowSizeWrite = SizeOfCols(0, Columns.Count() - 1, false);
                 int numberOfBytesToWriteInRow = SizeOfCols(col1, col2, false);
@@ -270,7 +269,7 @@ namespace Evteria.DataTables
                     throw new ArgumentOutOfRangeException("col2", "'col2' must be equal or larger than col1");
                 }
                 Func<Cell, bool> isChangedInRectangle = cell => cell.ValueChanged && cell.RowIndex >= row1 && cell.RowIndex <= row2 && cell.ColumnIndex >= col1 && cell.ColumnIndex <= col2;
-                IEnumerable<Cell> cellsIEnumerable = System.Linq.Enumerable.Where(m_Cells, isChangedInRectangle);
+                IEnumerable<Cell> cellsIEnumerable = m_Cells.Where(isChangedInRectangle);
                 while (cellsIEnumerable.Count() > 0)
                 {
                     int firstChangedCellIndex = Cells.IndexOf(cellsIEnumerable.First());
@@ -345,7 +344,7 @@ namespace Evteria.DataTables
                         }
                     }
                     Write(cellRow, cellCol, r2, c2);
-                    cellsIEnumerable = System.Linq.Enumerable.Where(m_Cells, isChangedInRectangle);
+                    cellsIEnumerable = m_Cells.Where(isChangedInRectangle);
                 }
             }
             finally
@@ -378,8 +377,7 @@ namespace Evteria.DataTables
             int tableIndex = m_ParentDataTablesObject.GetTableIndex(this);
             for (int i = 0; i < tableIndex; i++)
             {
-                Table tmpTable = m_ParentDataTablesObject.Tables[i];
-                address += tmpTable.Size(false);
+                address += m_ParentDataTablesObject.Tables[i].Size(false);
             }
             Table thisTable = m_ParentDataTablesObject.Tables[tableIndex];
             int rowSize = thisTable.SizeOfCols(0, thisTable.Columns.Count() - 1, false);
@@ -393,8 +391,7 @@ namespace Evteria.DataTables
             int tableIndex = m_ParentDataTablesObject.GetTableIndex(this);
             for (int i = 0; i < tableIndex; i++)
             {
-                Table tmpTable = m_ParentDataTablesObject.Tables[i];
-                address += tmpTable.Size(true);
+                address += m_ParentDataTablesObject.Tables[i].Size(true);
             }
             Table thisTable = m_ParentDataTablesObject.Tables[tableIndex];
             int rowSize = thisTable.SizeOfCols(0, thisTable.Columns.Count() - 1, true);
@@ -733,8 +730,7 @@ namespace Evteria.DataTables
             int startAddress = 0;
             for (int i = 0; i < tableIndex; i++)
             {
-                Table tmpTable = m_ParentDataTablesObject.Tables[i];
-                startAddress += tmpTable.Size(false);
+                startAddress += m_ParentDataTablesObject.Tables[i].Size(false);
             }
             Table thisTable = m_ParentDataTablesObject.Tables[tableIndex];
             int rowSizeRead = thisTable.SizeOfCols(0, thisTable.Columns.Count() - 1, false);
@@ -759,8 +755,7 @@ namespace Evteria.DataTables
             int startAddress = 28;
             for (int i = 0; i < tableIndex; i++)
             {
-                Table tmpTable = m_ParentDataTablesObject.Tables[i];
-                startAddress += tmpTable.Size(true);
+                startAddress += m_ParentDataTablesObject.Tables[i].Size(true);
             }
             Table thisTable = m_ParentDataTablesObject.Tables[tableIndex];
             int rowSizeRead = thisTable.SizeOfCols(0, thisTable.Columns.Count() - 1, true);

@@ -188,8 +188,7 @@ namespace Evteria.DataTables.Columns
 
          protected override object castedValue(object value)
          {
-             long longValue = Convert.ToInt64(value);
-             return longValue;
+             return Convert.ToInt64(value);
         }
     }
 

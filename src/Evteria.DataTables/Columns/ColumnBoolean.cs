@@ -14,8 +14,7 @@ namespace Evteria.DataTables.Columns
         {
             try
             {
-                bool result = Convert.ToBoolean(value);
-                return result;
+                return Convert.ToBoolean(value);
             }
             catch
             {
@@ -26,14 +25,12 @@ namespace Evteria.DataTables.Columns
 
         protected override object defaultValue()
         {
-            bool res = false;
-            return res;
+            return false;
         }
 
         protected override object castedValue(object value)
         {
-            bool result = Convert.ToBoolean(value);
-            return result;
+            return Convert.ToBoolean(value);
         }
     }
 }

@@ -13,8 +13,7 @@ namespace Evteria.DataTables.Columns
         {
             try
             {
-                float retVal = Convert.ToSingle(value);
-                return retVal;
+                return Convert.ToSingle(value);
             }
             catch
             {
@@ -23,13 +22,11 @@ namespace Evteria.DataTables.Columns
         }
         protected override object defaultValue()
         {
-            float defVal = 0;
-            return defVal;
+            return 0f;
         }
         protected override object castedValue(object value)
         {
-            float castVal = Convert.ToSingle(value);
-            return castVal;
+            return Convert.ToSingle(value);
         }
     }
 }

@@ -43,15 +43,13 @@ namespace Evteria.DataTables.Columns
     //--------------------------------------------------
     protected override object defaultValue()
     {
-      string sVal = "";
-      return sVal;
+      return "";
     }
 
     //--------------------------------------------------
     protected override object castedValue(object value)
     {
-      string sVal = value.ToString();
-      return sVal;
+      return value.ToString();
     }
     //--------------------------------------------------
   }

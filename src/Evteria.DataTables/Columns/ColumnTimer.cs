@@ -14,8 +14,7 @@ namespace Evteria.DataTables.Columns
         {
             try
             {
-                uint result = Convert.ToUInt32(value);
-                return result;
+                return Convert.ToUInt32(value);
             }
             catch
             {
@@ -26,14 +25,12 @@ namespace Evteria.DataTables.Columns
 
         protected override object defaultValue()
         {
-            uint res = 0;
-            return res;
+            return 0u;
         }
 
         protected override object castedValue(object value)
         {
-            uint result = Convert.ToUInt32(value);
-            return result;
+            return Convert.ToUInt32(value);
         }
     }
 }
