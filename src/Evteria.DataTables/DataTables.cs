@@ -90,7 +90,7 @@ namespace Evteria.DataTables
             byte[] compressedDesignBlock;
             byte[] partOfProjectBlock;
             byte[] topicBlock;
-            int rtbDesignCRC;
+            int designCrc;
 
             bool success;
             try
@@ -108,8 +108,8 @@ namespace Evteria.DataTables
             }
             try
             {
-                splitBlocksFromDownloadTopic(topicBlock, out compressedDesignBlock, out partOfProjectBlock, out rtbDesignCRC);
-                m_DesignCrc = rtbDesignCRC;
+                splitBlocksFromDownloadTopic(topicBlock, out compressedDesignBlock, out partOfProjectBlock, out designCrc);
+                m_DesignCrc = designCrc;
             }
             catch
             {
@@ -367,11 +367,11 @@ namespace Evteria.DataTables
         #region Internal Methods
         internal bool IsPcTablesCrcMatchesCrcOnPlc()
         {
-            byte[] rtb;
+            byte[] topicBlock;
             bool success;
-            readTopicBlock(out rtb, out success);
+            readTopicBlock(out topicBlock, out success);
 
-            int plcDesignCrc = BitConverter.ToInt32(rtb, 0);
+            int plcDesignCrc = BitConverter.ToInt32(topicBlock, 0);
             if (plcDesignCrc == m_DesignCrc)
                 return true;
             return false;
@@ -2135,7 +2135,7 @@ namespace Evteria.DataTables
             byte[] strByteArr = null;
             byte[] columnByteArray = new byte[table.Columns.Count() * 26];
             int columnsArrayOffset = 0;
-            short crc = 1;
+            short columnKey = 1;
             List<byte> tablesNames = new List<byte>();
             strByteArr = Encoding.Default.GetBytes(table.Name);
             tablesNames.AddRange(strByteArr);
@@ -2150,7 +2150,7 @@ namespace Evteria.DataTables
                 Array.Copy(BitConverter.GetBytes((short)column.Type), 0, columnByteArray, columnsArrayOffset + 2, 2);
                 Array.Copy(BitConverter.GetBytes((short)column.Size()), 0, columnByteArray, columnsArrayOffset + 4, 2);
                 Array.Copy(BitConverter.GetBytes((short)column.FieldsCount), 0, columnByteArray, columnsArrayOffset + 6, 2);
-                Array.Copy(BitConverter.GetBytes(crc), 0, columnByteArray, columnsArrayOffset + 8, 2);
+                Array.Copy(BitConverter.GetBytes(columnKey), 0, columnByteArray, columnsArrayOffset + 8, 2);
                 if (column is Evteria.DataTables.Columns.ColumnString)
                 {
                     Evteria.DataTables.Columns.ColumnString strCol = column as Evteria.DataTables.Columns.ColumnString;
@@ -2175,7 +2175,7 @@ namespace Evteria.DataTables
                     Array.Copy(BitConverter.GetBytes(0), 0, columnByteArray, columnsArrayOffset + 18, 4);    //Min value
                     Array.Copy(BitConverter.GetBytes(0), 0, columnByteArray, columnsArrayOffset + 22, 4);    //Max value
                 }
-                crc++;
+                columnKey++;
                 columnsArrayOffset = columnsArrayOffset + 26;
                 strByteArr = Encoding.Default.GetBytes(column.Name);
                 tablesNames.AddRange(strByteArr);

@@ -275,12 +275,12 @@ namespace Evteria.DataTables
                     int firstChangedCellIndex = Cells.IndexOf(cellsIEnumerable.First());
                     int cellCol = firstChangedCellIndex % Columns.Count();
                     int cellRow = firstChangedCellIndex / Columns.Count();
-                    DataTables.ByteBits tmpByteBits = new DataTables.ByteBits(3);
+                    DataTables.ByteBits canGrow = new DataTables.ByteBits(3);
                     int r2 = cellRow;
                     int c2 = cellCol;
-                    while (tmpByteBits[0] || tmpByteBits[1])
+                    while (canGrow[0] || canGrow[1])
                     {
-                        if (tmpByteBits[0])
+                        if (canGrow[0])
                         {
                             while (c2 < col2 && Columns[c2 + 1].PartOfProject)
                             {
@@ -305,15 +305,15 @@ namespace Evteria.DataTables
                                 }
                                 else
                                 {
-                                    tmpByteBits[0] = false;
+                                    canGrow[0] = false;
                                 }
                             }
                             else
                             {
-                                tmpByteBits[0] = false;
+                                canGrow[0] = false;
                             }
                         }
-                        if (tmpByteBits[1])
+                        if (canGrow[1])
                         {
                             if (r2 < row2)
                             {
@@ -334,12 +334,12 @@ namespace Evteria.DataTables
                                 }
                                 else
                                 {
-                                    tmpByteBits[1] = false;
+                                    canGrow[1] = false;
                                 }
                             }
                             else
                             {
-                                tmpByteBits[1] = false;
+                                canGrow[1] = false;
                             }
                         }
                     }
