@@ -411,8 +411,8 @@ namespace Evteria.DataTables
             maxSizeToRead = BitConverter.ToInt32(binaryResponse, 4);
             if (maxSizeToRead == 16)
             {
-                // We got empty topic!
-                topicBlock = new byte[10];
+                // We got empty topic! (design CRC, part of project size and design size all 0)
+                topicBlock = new byte[12];
                 success = true;
                 return;
             }
@@ -449,6 +449,8 @@ namespace Evteria.DataTables
 
         private void createTablesColFromDesignBlock(byte[] designBlock)
         {
+            if (designBlock.Length == 0)
+                return; // empty topic: no tables
             byte[] uncompressedByteArray = UnCompressDataSafe(designBlock);
             int tablesCount = uncompressedByteArray[0];
             int nameOffset = BitConverter.ToUInt16(uncompressedByteArray, 1);

@@ -39,6 +39,13 @@ namespace Evteria.DataTables.Tests
             Assert.Equal(new[] { "Speed", "Enabled", "Label", "Ratio", "Delay", "Batch", "Limits" }, dataTables.Tables[0].Columns.Select(c => c.Name));
             Assert.Equal(3, dataTables.Tables[0].Rows.Count());
             Assert.Equal("0 False  0 0 0 0 0", string.Join(" ", dataTables.Tables[0].Rows[0].Cells.SelectMany(c => c.Fields).Select(f => f.Value)));
+
+            // a PLC whose topic holds no tables: a header that gives the size of the header alone
+            string empty = TestFiles.Temp(".fdt");
+            byte[] fdt = new byte[512];
+            BitConverter.GetBytes(16).CopyTo(fdt, 8);
+            File.WriteAllBytes(empty, fdt);
+            Assert.Empty(new DataTables(Plc(SerialPortNames.COM6, empty), DataTablesReadOptions.StructureOnly).Tables);
         }
 
         [Fact]
