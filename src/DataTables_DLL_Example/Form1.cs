@@ -493,8 +493,9 @@ namespace Data_Tables_DLL_Example
                 }
                 m_DataTable.Rows[cell.RowIndex][cell.ColumnIndex] = strCellValue;
             }
-            catch
+            catch (Exception ex)
             {
+                MessageBox.Show(ex.Message);
             }
         }
 
